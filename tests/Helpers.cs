@@ -1,6 +1,9 @@
+using System;
 using System.Linq;
 using Celeste.Mod;
 using Example;
+using Microsoft.Xna.Framework.Input;
+using Monocle;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,7 +20,15 @@ namespace ZombossHelper.Tests
             Module = Everest.LoadMod(Run.ModFolder);
         }
 
-        protected static Run Level(params string[] items) => new Run(items);
+        protected const string Floor = "solid@0,160,width=320,height=16";
+
+        // A new level; the game's freeze timer and keys left by an earlier level are cleared.
+        protected static Run Level(params string[] items)
+        {
+            Engine.FreezeTimer = 0f;
+            MInput.Update(new Keys[0]);
+            return new Run(items);
+        }
 
         protected static Run Steps(Run run, int frames)
         {
@@ -27,6 +38,18 @@ namespace ZombossHelper.Tests
             }
             return run;
         }
+
+        // Steps until the condition holds, at most `frames` frames; whether it came to hold.
+        protected static bool StepUntil(Run run, Func<bool> condition, int frames = 600)
+        {
+            for (int i = 0; i < frames && !condition(); i++)
+            {
+                run.Step();
+            }
+            return condition();
+        }
+
+        protected static bool Flag(Run run, string flag) => run.Level.Session.GetFlag(flag);
 
         protected static T Find<T>(Run run) => run.Level.Entities.OfType<T>().FirstOrDefault();
     }

@@ -108,15 +108,18 @@ namespace Celeste
             List<Actor> riders = actors.Where(actor => actor.IsRiding(this)).ToList();
             Position += step;
             Collidable = false;
-            foreach (Actor actor in actors)
+            foreach (Actor actor in actors.Where(actor => actor.AllowPushing && actor.Collidable))
             {
-                if (riders.Contains(actor))
+                if (Collider.Collides(Position, actor.Collider, actor.Position))
+                {
+                    if (!actor.MoveExact(step))
+                    {
+                        actor.Squish();
+                    }
+                }
+                else if (riders.Contains(actor))
                 {
                     actor.MoveExact(step);
-                }
-                else if (actor.AllowPushing && actor.Collidable && Collider.Collides(Position, actor.Collider, actor.Position) && !actor.MoveExact(step))
-                {
-                    actor.Squish();
                 }
             }
             Collidable = true;

@@ -331,7 +331,7 @@ namespace Celeste.Mod.ZombossHelper.Code
 
             string hpBar = new string('-', 10);
 
-            if (level.Session.GetFlag("pharoah"))
+            if (level.Session.GetFlag("pharoah") || level.Session.GetFlag("bighook") || level.Session.GetFlag("bugbot"))
             {
                 ActiveFont.DrawOutline("|", new Vector2(16, 880), Vector2.Zero, Vector2.One, madelineTheColor, 1f, Color.Black);
                 ActiveFont.DrawOutline("|", new Vector2(240, 880), Vector2.Zero, Vector2.One, madelineTheColor, 1f, Color.Black);
