@@ -6,7 +6,7 @@ namespace ZombossHelper.Tests
 {
     public class HPControllerTests : LevelTests
     {
-        private static Run Fight(params string[] items) => Level(new[] { "player@100,150", Floor, "ZombossHelper/hpcontroller@0,0", "flag=pharoah" }.Concat(items).ToArray());
+        private static Run Fight(params string[] items) => Level(new[] { "player@100,150", Floor, Hp, "flag=pharoah" }.Concat(items).ToArray());
 
         [Fact]
         public void TwoMissilesInOneInvincibilityWindowCostOneHitAndHealthComesBackAfterTenSeconds()

@@ -21,6 +21,7 @@ namespace ZombossHelper.Tests
         }
 
         protected const string Floor = "solid@0,160,width=320,height=16";
+        protected const string Hp = "ZombossHelper/hpcontroller@0,0";
 
         // A new level; the game's freeze timer and keys left by an earlier level are cleared.
         protected static Run Level(params string[] items)
@@ -50,6 +51,9 @@ namespace ZombossHelper.Tests
         }
 
         protected static bool Flag(Run run, string flag) => run.Level.Session.GetFlag(flag);
+
+        // The player's HP on the HUD line "Madeline: HP / 100".
+        protected static int Health(Run run) => int.Parse(run.Hud.First(text => text.StartsWith("Madeline: ")).Split(' ')[1]);
 
         protected static T Find<T>(Run run) => run.Level.Entities.OfType<T>().FirstOrDefault();
     }

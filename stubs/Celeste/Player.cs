@@ -112,9 +112,13 @@ namespace Celeste
             {
                 if (Collider.Collides(Position, actor.Collider, actor.Position))
                 {
-                    if (!actor.MoveExact(step))
+                    for (float depth = Depth(actor, step); depth > 0f; depth--)
                     {
-                        actor.Squish();
+                        if (!actor.MoveExact(step))
+                        {
+                            actor.Squish();
+                            break;
+                        }
                     }
                 }
                 else if (riders.Contains(actor))
@@ -124,6 +128,16 @@ namespace Celeste
             }
             Collidable = true;
             return true;
+        }
+
+        // How far an actor inside this solid must go along the step to come out at its far edge.
+        private float Depth(Actor actor, Vector2 step)
+        {
+            Vector2 near = Position + Collider.Position;
+            Vector2 far = near + new Vector2(Collider.Width, Collider.Height);
+            Vector2 actorNear = actor.Position + actor.Collider.Position;
+            Vector2 actorFar = actorNear + new Vector2(actor.Collider.Width, actor.Collider.Height);
+            return (float)Math.Ceiling(Vector2.Dot(step, step.X + step.Y > 0f ? far - actorNear : actorFar - near));
         }
     }
 

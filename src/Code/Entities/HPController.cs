@@ -402,19 +402,19 @@ namespace Celeste.Mod.ZombossHelper.Code
 
                 if (level.Session.GetFlag("redShield") && level.Session.GetFlag("blueShield"))
                 {
-                    ActiveFont.DrawOutline(string.Format("[[{0}]]%", bugbotHP / 12.5f), new Vector2(960f, 150f), Vector2.One / 2f, Vector2.One, Color.MediumPurple, 1f, Color.White);
+                    ActiveFont.DrawOutline(string.Format("[[{0}]]%", bugbotHP / 25f), new Vector2(960f, 150f), Vector2.One / 2f, Vector2.One, Color.MediumPurple, 1f, Color.White);
                 } else if (level.Session.GetFlag("redShield") || level.Session.GetFlag("blueShield"))
                 {
                     if (level.Session.GetFlag("redShield"))
                     {
-                        ActiveFont.DrawOutline(string.Format("[{0}]%", bugbotHP / 12.5f), new Vector2(960f, 150f), Vector2.One / 2f, Vector2.One, madelineTheColor, 1f, Color.White);
+                        ActiveFont.DrawOutline(string.Format("[{0}]%", bugbotHP / 25f), new Vector2(960f, 150f), Vector2.One / 2f, Vector2.One, madelineTheColor, 1f, Color.White);
                     } else
                     {
-                        ActiveFont.DrawOutline(string.Format("[{0}]%", bugbotHP / 12.5f), new Vector2(960f, 150f), Vector2.One / 2f, Vector2.One, Color.CornflowerBlue, 1f, Color.White);
+                        ActiveFont.DrawOutline(string.Format("[{0}]%", bugbotHP / 25f), new Vector2(960f, 150f), Vector2.One / 2f, Vector2.One, Color.CornflowerBlue, 1f, Color.White);
                     }
                 }else
                 {
-                    ActiveFont.DrawOutline(string.Format("{0}%", bugbotHP / 12.5f), new Vector2(960f, 150f), Vector2.One / 2f, Vector2.One, Color.White, 1f, Color.Black);
+                    ActiveFont.DrawOutline(string.Format("{0}%", bugbotHP / 25f), new Vector2(960f, 150f), Vector2.One / 2f, Vector2.One, Color.White, 1f, Color.Black);
                 }
 
                 for (int i = 0; i < bugbotHP; i++)
