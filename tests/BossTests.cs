@@ -18,7 +18,7 @@ namespace ZombossHelper.Tests
         [Fact]
         public void ThePharaohStartsOnTalkIsHurtByClimbingFlailsLaunchesThePlayerAndDies()
         {
-            Run run = Steps(Level("player@100,150", Floor, Hp, "ZombossHelper/pharoah@115,144", "2:Up", "3-180:Z", "400-420:Left"), 3);
+            Run run = Steps(Level("player@100,150", Floor, Hp, "ZombossHelper/pharoah@115,144", "2:Up", "3-180:Z", "400-420:Right"), 3);
             Assert.True(Flag(run, "pharoah"));
             Assert.Contains("Loose Pharaoh", run.Hud);
             Assert.Contains("100%", run.Hud);

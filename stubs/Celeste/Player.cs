@@ -137,7 +137,7 @@ namespace Celeste
             Vector2 far = near + new Vector2(Collider.Width, Collider.Height);
             Vector2 actorNear = actor.Position + actor.Collider.Position;
             Vector2 actorFar = actorNear + new Vector2(actor.Collider.Width, actor.Collider.Height);
-            return (float)Math.Ceiling(Vector2.Dot(step, step.X + step.Y > 0f ? far - actorNear : actorFar - near));
+            return (float)Math.Ceiling(Math.Abs(Vector2.Dot(step, step.X + step.Y > 0f ? far - actorNear : actorFar - near)));
         }
     }
 
