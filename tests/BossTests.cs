@@ -15,6 +15,15 @@ namespace ZombossHelper.Tests
             return perPercent * float.Parse(run.Hud.First(text => text.EndsWith("%")).Trim('[', ']', '%'), CultureInfo.InvariantCulture);
         }
 
+        // The death flag HPController sets at 0 HP: the boss sets win and is gone.
+        private static void AssertDeathFlagWins<T>(Run run, string flag)
+        {
+            run.Level.Session.SetFlag(flag);
+            Steps(run, 1);
+            Assert.True(Flag(run, "win"));
+            Assert.Null(Find<T>(run));
+        }
+
         [Fact]
         public void ThePharaohStartsOnTalkIsHurtByClimbingFlailsLaunchesThePlayerAndDies()
         {
@@ -61,10 +70,7 @@ namespace ZombossHelper.Tests
             Assert.True(StepUntil(run, () => { bool stunned = Flag(run, "stun"); before = stunned ? before : Health(run); return stunned; }));
             Assert.Equal(before - 28, Health(run));
 
-            run.Level.Session.SetFlag("bighookDie");
-            Steps(run, 1);
-            Assert.True(Flag(run, "win"));
-            Assert.Null(Find<Bighook>(run));
+            AssertDeathFlagWins<Bighook>(run, "bighookDie");
         }
 
         [Fact]
@@ -109,10 +115,7 @@ namespace ZombossHelper.Tests
             Assert.True(missile.Y < 150f - 200f);
             Assert.True(StepUntil(run, () => run.Hud.Contains("[[100]]%"), 300));
 
-            run.Level.Session.SetFlag("bugbotDie");
-            Steps(run, 1);
-            Assert.True(Flag(run, "win"));
-            Assert.Null(Find<Bugbot>(run));
+            AssertDeathFlagWins<Bugbot>(run, "bugbotDie");
         }
 
         [Fact]

@@ -108,7 +108,6 @@ namespace Celeste.Mod
 
     public static class Everest
     {
-        public static readonly List<EverestModule> Modules = new List<EverestModule>();
         public static readonly Dictionary<string, Type> CustomEntities = new Dictionary<string, Type>();
 
         public static EverestModule LoadMod(string folder)
@@ -137,7 +136,6 @@ namespace Celeste.Mod
                 }
             }
             module.Load();
-            Modules.Add(module);
             return module;
         }
 
