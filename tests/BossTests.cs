@@ -1,4 +1,6 @@
+using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Celeste;
 using Celeste.Mod.ZombossHelper.Code;
@@ -64,6 +66,7 @@ namespace ZombossHelper.Tests
             Assert.Contains("Bighook The Beardless", run.Hud);
             Assert.Contains("100%", run.Hud);
             Assert.True(StepUntil(run, () => Health(run) == 90, 90));
+            Assert.True(StepUntil(run, () => Find<Bighook>(run).sprite.CurrentAnimationID == "idle", 120));
             Steps(run, 60);
             Assert.True(BossHealth(run, 20f) < 2000f);
             int before = 0;
@@ -71,6 +74,30 @@ namespace ZombossHelper.Tests
             Assert.Equal(before - 28, Health(run));
 
             AssertDeathFlagWins<Bighook>(run, "bighookDie");
+        }
+
+        [Fact]
+        public void BighooksHookReachesAPlayerBesideHisBody()
+        {
+            Run run = Steps(Level("player@120,150", Floor, "ZombossHelper/bighook@134,151", "2:Up"), 3);
+            Bighook bighook = Find<Bighook>(run);
+            bighook.attackType = 1;
+            bighook.attackTimer = 1f;
+            bighook.sprite.Play("hook");
+            Assert.True(Flag(Steps(run, 1), "bighookHook"));
+        }
+
+        [Fact]
+        public void BighookLogsWhenHisParryWindowOpens()
+        {
+            Run run = Steps(Level("player@120,150", Floor, "ZombossHelper/bighook@140,151", "2:Up"), 3);
+            Find<Bighook>(run).parrybufferTimer = 0f;
+            TextWriter error = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            StepUntil(run, () => Find<Bighook>(run).parrybufferTimer > 3.4f);
+            Console.SetError(error);
+            Assert.Contains("PARRY AVAILABLE!", log.ToString());
         }
 
         [Fact]

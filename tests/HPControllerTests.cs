@@ -1,5 +1,7 @@
 using System.Linq;
+using Celeste;
 using Example;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace ZombossHelper.Tests
@@ -37,9 +39,16 @@ namespace ZombossHelper.Tests
         }
 
         [Fact]
-        public void OuchieLastsItsInvincibilityTimeAndStunOneSecond()
+        public void OuchieFlashesTheHpOutlineForItsInvincibilityTimeAndStunLastsOneSecond()
         {
-            Run run = Steps(Fight("1:flag=ouchie", "1:flag=stun"), 40);
+            Run run = Fight("1:flag=ouchie", "1:flag=stun");
+            int flashes = 0;
+            for (int i = 0; i < 40; i++)
+            {
+                Steps(run, 1);
+                flashes += ActiveFont.Drawn.Count(d => d.Text.StartsWith("Madeline") && d.StrokeColor == Color.White);
+            }
+            Assert.InRange(flashes, 12, 14);
             Assert.True(Flag(run, "ouchie"));
             Steps(run, 4);
             Assert.False(Flag(run, "ouchie"));

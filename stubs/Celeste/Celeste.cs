@@ -145,11 +145,11 @@ namespace Celeste
     // Records each text drawn this frame as the HUD.
     public static class ActiveFont
     {
-        public static readonly List<(string Text, Vector2 Position, Color Color)> Drawn = new List<(string, Vector2, Color)>();
+        public static readonly List<(string Text, Vector2 Position, Color Color, Color StrokeColor)> Drawn = new List<(string, Vector2, Color, Color)>();
 
         public static void DrawOutline(string text, Vector2 position, Vector2 justify, Vector2 scale, Color color, float stroke, Color strokeColor)
         {
-            Drawn.Add((text, position, color));
+            Drawn.Add((text, position, color, strokeColor));
         }
     }
 

@@ -175,7 +175,7 @@ namespace Celeste.Mod.ZombossHelper.Code
 
                 if (level.Session.GetFlag("ouchie") && player != null)
                 {
-                    if (healthRegen % 0.05f == 0f)
+                    if (healthRegen % 0.05f < Engine.DeltaTime)
                     {
                         outlineColor =  Color.White;
                     } else

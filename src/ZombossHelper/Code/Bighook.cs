@@ -51,8 +51,8 @@ public class Bighook : Actor
     private const float minParrySeconds = 3.3f;
     private const float maxParrySeconds = 3.6f;
 
-    private Collider idleContactHitbox;
-    private Collider hookHitbox;
+    private Collider idleContactHitbox = new Hitbox(8, 9, -4, 0);
+    private Collider hookHitbox = new Hitbox(32, 9, -16, 0);
 
     public Bighook(EntityData data, Vector2 offset) : base(data.Position + offset)
     {
@@ -93,7 +93,7 @@ public class Bighook : Actor
 
         if (ready)
         {
-            if (!level.Session.GetFlag("bighookDie") && attackTimer % 0.6 == 0)
+            if (!level.Session.GetFlag("bighookDie") && attackTimer % 0.6 < Engine.DeltaTime)
             {
                 if (X != targetPos.X)
                 {
@@ -175,7 +175,7 @@ public class Bighook : Actor
 
         if (level.Session.GetFlag("stun") && player != null) { player.Speed = Vector2.Zero; }
 
-        if (parrybufferTimer == minParrySeconds) { Logger.Log(LogLevel.Info, "ZombossHelper", "PARRY AVAILABLE!"); }
+        if (parrybufferTimer >= minParrySeconds && parrybufferTimer < minParrySeconds + Engine.DeltaTime) { Logger.Log(LogLevel.Info, "ZombossHelper", "PARRY AVAILABLE!"); }
 
         base.Update();
     }
