@@ -12,7 +12,7 @@ namespace ZombossHelper.Tests
         {
             ZombossHelperModule module = Assert.IsType<ZombossHelperModule>(Module);
             Assert.Same(module, ZombossHelperModule.Instance);
-            foreach (ButtonBinding binding in new[] { ZombossHelperModule.Zettingz.SwordAttack, ZombossHelperModule.Zettingz.CitronChargeUp })
+            foreach (ButtonBinding binding in new[] { ZombossHelperModule.Settings.SwordAttack, ZombossHelperModule.Settings.CitronChargeUp })
             {
                 Assert.Equal(new[] { Keys.F }, binding.Keys);
                 Assert.Equal(new[] { Buttons.RightShoulder }, binding.Buttons);

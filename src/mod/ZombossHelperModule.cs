@@ -17,7 +17,7 @@ namespace Celeste.Mod.ZombossHelper
         }
 
         public override Type SettingsType => typeof(ZombossModSettings);
-        public static ZombossModSettings Zettingz => (ZombossModSettings)Instance._Settings;
+        public static ZombossModSettings Settings => (ZombossModSettings)Instance._Settings;
 
         public override void Load()
         {

@@ -27,7 +27,7 @@ namespace Celeste.Mod.ZombossHelper.Code
 
             swordDelay--;
 
-            if (ZombossHelperModule.Zettingz.SwordAttack.Pressed && swordDelay <= 0 && player != null && player.Stamina > 0f)
+            if (ZombossHelperModule.Settings.SwordAttack.Pressed && swordDelay <= 0 && player != null && player.Stamina > 0f)
             {
                 SlashSprite slashSprite = new SlashSprite(player.Facing);
                 Scene.Add(slashSprite);
