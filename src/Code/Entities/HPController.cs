@@ -326,7 +326,7 @@ namespace Celeste.Mod.ZombossHelper.Code
 		public override void Render()
 		{
             Player player = Engine.Scene.Tracker.GetEntity<Player>();
-            SaveData session = SaveData.Instance;
+            SaveData saveData = SaveData.Instance;
             Level level = Scene as Level;
 
             string hpBar = new string('-', 10);
@@ -342,7 +342,7 @@ namespace Celeste.Mod.ZombossHelper.Code
                 {
                     hpColor = Color.Violet;
                 }
-                ActiveFont.DrawOutline(string.Format("{0}: {1} / 100", session.Name, playerHealth), new Vector2(16, 932), Vector2.Zero, Vector2.One, hpColor, 1f, outlineColor);
+                ActiveFont.DrawOutline(string.Format("{0}: {1} / 100", saveData.Name, playerHealth), new Vector2(16, 932), Vector2.Zero, Vector2.One, hpColor, 1f, outlineColor);
 
                 if (level.Session.GetFlag("bighook"))
                 {
@@ -436,9 +436,9 @@ namespace Celeste.Mod.ZombossHelper.Code
 
         private Color GetHue(Vector2 position)
 		{
-			float num = 280f;
-			float num2 = ((position.Length() + Scene.TimeActive * 50f) % num / num);
-			return Calc.HsvToColor(0.4f + Calc.YoYo(num2) * 0.4f, 0.4f, 0.9f);
+			float cycleLength = 280f;
+			float cyclePosition = ((position.Length() + Scene.TimeActive * 50f) % cycleLength / cycleLength);
+			return Calc.HsvToColor(0.4f + Calc.YoYo(cyclePosition) * 0.4f, 0.4f, 0.9f);
 		}
 
 		public override void Removed(Scene scene)
