@@ -65,18 +65,18 @@ namespace Celeste.Mod.ZombossHelper.Code
         {
             Depth = -1000000;
             Level level = Scene as Level;
-            Player entity = Engine.Scene.Tracker.GetEntity<Player>();
+            Player player = Engine.Scene.Tracker.GetEntity<Player>();
             forceField.X = 12;
             forceField.Scale = new Vector2(1, 64);
 
-            if (entity == null || entity.JustRespawned)
+            if (player == null || player.JustRespawned)
             {
                 return;
             }
 
             Collider = new Hitbox(8, 1900, 8, -950);
 
-            if (entity.X - 16 < X)
+            if (player.X - 16 < X)
             {
                 showedUp = false;
                 Collidable = false;
@@ -89,11 +89,11 @@ namespace Celeste.Mod.ZombossHelper.Code
 
             if (!showedUp)
             {
-                targetPos = new Vector2(entity.Center.X, entity.Center.Y + 32);
+                targetPos = new Vector2(player.Center.X, player.Center.Y + 32);
             }
             else
             {
-                targetPos = new Vector2(entity.Center.X, entity.Center.Y);
+                targetPos = new Vector2(player.Center.X, player.Center.Y);
                 MoveTowardsX(targetPos.X, 1f);
             }
 
@@ -129,7 +129,7 @@ namespace Celeste.Mod.ZombossHelper.Code
         public void UpdateVelocity()
         {
             Level level = Scene as Level;
-            Player entity = Engine.Scene.Tracker.GetEntity<Player>();
+            Player player = Engine.Scene.Tracker.GetEntity<Player>();
         }
 
         private void OnPlayer(Player player)
@@ -140,7 +140,7 @@ namespace Celeste.Mod.ZombossHelper.Code
         public override void Render()
         {
             Level level = Scene as Level;
-            Player entity = Engine.Scene.Tracker.GetEntity<Player>();
+            Player player = Engine.Scene.Tracker.GetEntity<Player>();
 
             base.Render();
         }

@@ -78,12 +78,12 @@ namespace Celeste.Mod.ZombossHelper.Code
                 hasDoneDamage = true;
             }
 
-            Bighook hook = CollideFirst<Bighook>(Position);
-            if (hook != null && !hasDoneDamage)
+            Bighook bighook = CollideFirst<Bighook>(Position);
+            if (bighook != null && !hasDoneDamage)
             {
                 level.Session.SetFlag("bighookHurt");
 
-                if (hook.parrybufferTimer >= minParrySeconds && hook.parrybufferTimer <= maxParrySeconds)
+                if (bighook.parrybufferTimer >= minParrySeconds && bighook.parrybufferTimer <= maxParrySeconds)
                 {
                     Logger.Log(LogLevel.Warn, "ZombossHelper", "PARRY!");
                     level.Session.SetFlag("parry");
