@@ -417,7 +417,7 @@ namespace Celeste.Mod.ZombossHelper.Code
 
         private double ToRadians(double degrees)
         {
-            return degrees * 0.017453292519943295;
+            return degrees * (Math.PI / 180);
         }
 
 
